@@ -16,6 +16,9 @@ public class GlobeController : MonoBehaviour {
 
 	Vector3 vGravityPos, vSmoothGravityPos;
 	Vector3 vGravity;
+	// Kept SmoothDamp velocities.
+	Vector3 test, test3;
+	float test2, test4;
 	Vector3 vPen,vHit;
 	float fGravityMagnitude,fGravityDamp = 200;
 	float fSmoothGravityAngle, fTargetGravityAngle;
@@ -118,7 +121,6 @@ public class GlobeController : MonoBehaviour {
 			// Any mouse movement restarts the settling, so gravity swings with the shake again.
 			fGravityTimer = 0;
 		}
-		Vector3 test = vSmoothMousePos - vTargetMousePos;
 		vSmoothMousePos = Vector3.SmoothDamp(vSmoothMousePos, vTargetMousePos, ref test, 0.05f);
 
 		Vector3 vTmp = snowGlobe.transform.position;
@@ -129,20 +131,17 @@ public class GlobeController : MonoBehaviour {
 
 		rigidbody.MovePosition(innerGlobe.transform.position);
 
-		float test2 = Mathf.Clamp(Vector3.Distance(vSmoothMousePos, vTargetMousePos), 0, 0.5f);
-		float magTmp = Mathf.Clamp(Vector3.Distance(vSmoothMousePos, vTargetMousePos)-restGravity , 0, 0.5f);
+		float magTmp = Mathf.Clamp(Vector3.Distance(vSmoothMousePos, vTargetMousePos), 0, 0.5f)-restGravity;
 
 		fGravityMagnitude = Mathf.SmoothDamp(fGravityMagnitude, magTmp, ref test2, 0.3f);
 		// Keeps the strength between |restGravity| and |maxGravity|, 0.981 to 1.5 with the
 		// defaults.
 		fGravityMagnitude = Mathf.Clamp(fGravityMagnitude, Mathf.Abs(restGravity), Mathf.Abs(maxGravity));
-		Vector3 test3 = vGravityPos - vSmoothGravityPos;
 		vGravityPos = innerGlobe.transform.position+(vSmoothMousePos - vTargetMousePos)*fGravityMagnitude;
 
 		vSmoothGravityPos = Vector3.SmoothDamp(vSmoothGravityPos, vGravityPos, ref test3, 0.5f);
 		float fTmpAngle = Mathf.Atan2(innerGlobe.transform.position.y - vSmoothGravityPos.y, innerGlobe.transform.position.x - vSmoothGravityPos.x);
 
-	float test4 = fSmoothGravityAngle - fTmpAngle;
 		fSmoothGravityAngle = Mathf.SmoothDampAngle(fSmoothGravityAngle, fTmpAngle, ref test4, 0.2f);
 		// As the timer nears fGravityDamp the angle is pulled to PI/2, which with the negated
 		// magnitude below gives gravity pointing straight down.
@@ -152,6 +151,7 @@ public class GlobeController : MonoBehaviour {
 		Debug.DrawRay(innerGlobe.transform.position, vGravity, Color.magenta);
 		for(int i = 0; i < listMovingObjects.Count; i++){
 		GameObject current = listMovingObjects[i];
+			current.rigidbody.velocity += vGravity*Time.fixedDeltaTime;
 			// Container radius minus the object's scaled radius, so the object's surface, not its
 			// centre, stays inside; uses scale x because the flakes are scaled uniformly.
 			float fRadius =  GetComponent<SphereCollider>().radius-current.GetComponent<SphereCollider>().radius*current.transform.localScale.x;

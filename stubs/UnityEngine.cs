@@ -61,6 +61,10 @@ namespace UnityEngine {
 		}
 	}
 
+	public static class Time {
+		public static float fixedDeltaTime = 0.02f;
+	}
+
 	public static class Random {
 		static readonly System.Random source = new System.Random();
 		public static float value => (float)source.NextDouble();

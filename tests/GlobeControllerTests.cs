@@ -78,12 +78,14 @@ public class GlobeControllerTests {
 	}
 
 	[Fact]
-	public void GravitySettlesStraightDownAndADragSwingsItAgainstTheShake() {
+	public void GravityPullsTheContentsSettlesDownAndADragSwingsAndStrengthensIt() {
+		Frames(1, 400, 300, false);
+		Assert.Equal(Field<Vector3>("vGravity") * 0.02f, Figure.rigidbody.velocity);
 		Frames(600, 400, 300, false);
 		Assert.Equal(new[] { 0f, -0.98f, 0f }, Gravity());
 		// The drag restarts the settling, so the ray can swing away from straight down.
 		for (int x = 400; x <= 800; x++) Frames(1, x, 300, true);
-		Assert.True(Gravity()[0] < -0.4f);
+		Assert.True(Gravity()[0] < -1.05f);
 		Frames(600, 800, 300, false);
 		Assert.Equal(new[] { 0f, -0.98f, 0f }, Gravity());
 	}
