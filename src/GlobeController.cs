@@ -79,10 +79,8 @@ public class GlobeController : MonoBehaviour {
 	internal void ApplyCollisionImpulse(GameObject target, Vector3 penetration, Vector3 penetrationNormal, Vector3 lastPosition, float restitution, float friction)
 	{
 		// Simulate bounce and friction
-		Vector3 movement = target.transform.position - lastPosition;
-		movement = lastPosition-target.transform.position;
+		Vector3 movement = lastPosition-target.transform.position;
 		
-		Vector3 movementOrthogonal;
 		Vector3 newMovementOrthogonal;
 		Vector3 newMovementParallel;
 		// Direction of orthogonal movement
@@ -107,7 +105,7 @@ public class GlobeController : MonoBehaviour {
 		// Decrease penetration
 		target.rigidbody.position -= penetration;
 		// Replaces the velocity with one pointing back inward, keeping the speed but capped at 20.
-		target.rigidbody.velocity = -penetrationNormal * Mathf.Clamp(target.rigidbody.velocity.magnitude*1,0,20);
+		target.rigidbody.velocity = -penetrationNormal * Mathf.Clamp(target.rigidbody.velocity.magnitude,0,20);
 
 	}
 	void FixedUpdate () {
