@@ -16,9 +16,8 @@ public class GlobeController : MonoBehaviour {
 
 	Vector3 vGravityPos, vSmoothGravityPos;
 	Vector3 vGravity;
-	// Kept SmoothDamp velocities.
-	Vector3 test, test3;
-	float test2, test4;
+	Vector3 vMouseVelocity, vGravityPosVelocity;
+	float fMagnitudeVelocity, fAngleVelocity;
 	Vector3 vPen,vHit;
 	float fGravityMagnitude,fGravityDamp = 200;
 	float fSmoothGravityAngle, fTargetGravityAngle;
@@ -119,7 +118,7 @@ public class GlobeController : MonoBehaviour {
 			// Any mouse movement restarts the settling, so gravity swings with the shake again.
 			fGravityTimer = 0;
 		}
-		vSmoothMousePos = Vector3.SmoothDamp(vSmoothMousePos, vTargetMousePos, ref test, 0.05f);
+		vSmoothMousePos = Vector3.SmoothDamp(vSmoothMousePos, vTargetMousePos, ref vMouseVelocity, 0.05f);
 
 		Vector3 vTmp = snowGlobe.transform.position;
 		vTmp.x = vSmoothMousePos.x;
@@ -131,16 +130,16 @@ public class GlobeController : MonoBehaviour {
 
 		float magTmp = Mathf.Clamp(Vector3.Distance(vSmoothMousePos, vTargetMousePos), 0, 0.5f)-restGravity;
 
-		fGravityMagnitude = Mathf.SmoothDamp(fGravityMagnitude, magTmp, ref test2, 0.3f);
+		fGravityMagnitude = Mathf.SmoothDamp(fGravityMagnitude, magTmp, ref fMagnitudeVelocity, 0.3f);
 		// Keeps the strength between |restGravity| and |maxGravity|, 0.981 to 1.5 with the
 		// defaults.
 		fGravityMagnitude = Mathf.Clamp(fGravityMagnitude, Mathf.Abs(restGravity), Mathf.Abs(maxGravity));
 		vGravityPos = innerGlobe.transform.position+(vSmoothMousePos - vTargetMousePos)*fGravityMagnitude;
 
-		vSmoothGravityPos = Vector3.SmoothDamp(vSmoothGravityPos, vGravityPos, ref test3, 0.5f);
+		vSmoothGravityPos = Vector3.SmoothDamp(vSmoothGravityPos, vGravityPos, ref vGravityPosVelocity, 0.5f);
 		float fTmpAngle = Mathf.Atan2(innerGlobe.transform.position.y - vSmoothGravityPos.y, innerGlobe.transform.position.x - vSmoothGravityPos.x);
 
-		fSmoothGravityAngle = Mathf.SmoothDampAngle(fSmoothGravityAngle, fTmpAngle, ref test4, 0.2f);
+		fSmoothGravityAngle = Mathf.SmoothDampAngle(fSmoothGravityAngle, fTmpAngle, ref fAngleVelocity, 0.2f);
 		// As the timer nears fGravityDamp the angle is pulled to PI/2, which with the negated
 		// magnitude below gives gravity pointing straight down.
 		fSmoothGravityAngle = Mathf.Lerp(fSmoothGravityAngle, Mathf.PI/2, fGravityTimer/fGravityDamp);
