@@ -30,7 +30,7 @@ public static class Program {
 		Input.SetMouse(new Vector3(x, y, 0), held);
 		globe.SendMessage("Update");
 		globe.SendMessage("FixedUpdate");
-		Physics.Simulate(0.02f);
+		Physics.Simulate(Time.fixedDeltaTime);
 		globe.SendMessage("OnDrawGizmos");
 	}
 

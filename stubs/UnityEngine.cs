@@ -47,9 +47,9 @@ namespace UnityEngine {
 		public static float Atan2(float y, float x) => System.MathF.Atan2(y, x);
 		public static float Cos(float f) => System.MathF.Cos(f);
 		public static float Sin(float f) => System.MathF.Sin(f);
-		// A critically damped spring toward target, solved exactly over one fixed step of 0.02 s.
+		// A critically damped spring toward target, solved exactly over one fixed step.
 		public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime) {
-			float omega = 2 / smoothTime, step = 0.02f, change = current - target;
+			float omega = 2 / smoothTime, step = Time.fixedDeltaTime, change = current - target;
 			float decay = System.MathF.Exp(-omega * step), temp = (currentVelocity + omega * change) * step;
 			currentVelocity = (currentVelocity - omega * temp) * decay;
 			return target + (change + temp) * decay;

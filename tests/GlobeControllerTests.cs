@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 
 // The stand-in's state is static (input, Camera.main, the console), so the tests stay in one class
-// and run one after another, each on a new scene from the start and with what is drawn captured.
+// and run in turn, each on a new scene from the start with what is drawn captured.
 public class GlobeControllerTests {
 	readonly StringWriter output = new StringWriter();
 	readonly GameObject globe;
@@ -80,7 +80,7 @@ public class GlobeControllerTests {
 	[Fact]
 	public void GravityPullsTheContentsSettlesDownAndADragSwingsAndStrengthensIt() {
 		Frames(1, 400, 300, false);
-		Assert.Equal(Field<Vector3>("vGravity") * 0.02f, Figure.rigidbody.velocity);
+		Assert.Equal(Field<Vector3>("vGravity") * Time.fixedDeltaTime, Figure.rigidbody.velocity);
 		Frames(600, 400, 300, false);
 		Assert.Equal(new[] { 0f, -0.98f, 0f }, Gravity());
 		// The drag restarts the settling, so the ray can swing away from straight down.
